@@ -372,17 +372,17 @@ namespace KNmKronoBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                // A connection failure does not throw here. The caller gets 0 with the error text
-                // in p_txtError and p_data_out set to 0.
+                // A connection failure does not throw here. The caller gets 1 (error) with the error
+                // text in p_txtError and p_data_out set to 0.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
