@@ -73,8 +73,9 @@ namespace KNmKronoBD
             // endpoint after a drop.
             g_valueA = valueA; 
             g_valueB = valueB;
-            // Each call builds a new wrapper and channel and drops the reference to the old one
-            // without closing or aborting it.
+            // Each call builds a new wrapper and channel; the old channel, often faulted, is aborted.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             ServiceWrapper<ServiceReference.IKNmKronoWCF> clienteCOM = new ServiceWrapper<ServiceReference.IKNmKronoWCF>(valueA, valueB);
             com = clienteCOM.Channel;
         }
@@ -108,10 +109,11 @@ namespace KNmKronoBD
         {
             try
             {
-                // On a CommunicationException or TimeoutException the update is sent again after
-                // reconnecting. If the first attempt reached the server, the same delta can be
-                // applied twice. The retry is not guarded, so a second failure reaches the COM
-                // caller as a raw .NET exception.
+                // On a CommunicationException the update is sent again after reconnecting. If the
+                // first attempt reached the server, the same delta can be applied twice. The retry is
+                // not guarded, so a second failure reaches the COM caller as a raw .NET exception.
+                // After a timeout it reconnects but does not resend, because the server may already
+                // have applied the delta.
                 object data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
                 if (data == null)
@@ -137,16 +139,10 @@ namespace KNmKronoBD
                 }
                 return data;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                object data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (data == null)
-                {
-                    return DBNull.Value;
-                }
-                return data;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -239,8 +235,8 @@ namespace KNmKronoBD
             }
             catch (TimeoutException ex)
             {
-                // Unlike AS_ApplyUpdates and AS_GetRecords, a timeout here is not retried and is
-                // reported with the inactivity message.
+                // Unlike AS_GetRecords, a timeout here is not retried and is reported with the
+                // inactivity message.
                 throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
@@ -584,14 +580,10 @@ namespace KNmKronoBD
                 pDataOUT = pDataOut;
                 return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                object[] data_in = (object[])pDataIN;
-                object[] pDataOut;
-                int result = com.EjecutarSQL(data_in, out pDataOut, out pStError);
-                pDataOUT = pDataOut;
-                return result;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

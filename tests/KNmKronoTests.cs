@@ -1,8 +1,10 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using KNmKronoBD;
 using KNmKronoWCF;
 using Xunit;
@@ -100,6 +102,19 @@ public class KNmKronoTests : IDisposable
         Assert.Equal(new byte[] { 1, 2 }, krono.AS_GetRecords(proveedor, 1, out recs, 0, null, ref parametros, ref owner));
         Assert.Equal(1, recs);
         Assert.Equal("", parametros);
+
+        // Un paquete cuya llamada vence mientras el servidor lo aplica no se envía otra vez
+        ((IContextChannel)typeof(KNmKrono).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(krono)).OperationTimeout = TimeSpan.FromSeconds(1);
+        object paquetes = typeof(ServidorKNmKrono).GetField("proveedores", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        ManualResetEventSlim tomado = new ManualResetEventSlim();
+        Thread bloqueo = new Thread(() => { lock (paquetes) { tomado.Set(); Thread.Sleep(2000); } });
+        bloqueo.Start();
+        tomado.Wait();
+        COMException ex = Assert.Throws<COMException>(() => krono.AS_ApplyUpdates(proveedor, new byte[] { 4 }, -1, out errores, ref owner));
+        Assert.EndsWith(Inactividad, ex.Message);
+        bloqueo.Join();
+        Thread.Sleep(300);
+        Assert.Equal(3, krono.AS_GetParams(proveedor, ref owner));
     }
 
     [Fact]
