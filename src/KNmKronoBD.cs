@@ -9,7 +9,7 @@ namespace KNmKronoBD
     [Guid("15396CE1-9555-422B-96D1-9B0CE405180A")]
     public interface IKNmKrono
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStServicio);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -48,7 +48,7 @@ namespace KNmKronoBD
             // InicializaServer replays the last Set_Appserver and ProgramLogin arguments stored in
             // the g_ fields, so it only reconnects correctly after the client has called both at
             // least once; before that it passes nulls.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             // Login y lee parámetros del programa
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) // ERROR
             {
@@ -64,19 +64,19 @@ namespace KNmKronoBD
         /// </summary>
         object g_data_out; 
         string g_Txterror; 
-        string g_valueA; 
-        string g_valueB; 
+        string g_servidor; 
+        string g_servicio; 
        
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStServicio)
         {
             // These values are kept so InicializaServer can rebuild the channel to the same
             // endpoint after a drop.
-            g_valueA = valueA; 
-            g_valueB = valueB;
+            g_servidor = pStServidor; 
+            g_servicio = pStServicio;
             // Each call builds a new wrapper and channel; the old channel, often faulted, is aborted.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            ServiceWrapper<ServiceReference.IKNmKronoWCF> clienteCOM = new ServiceWrapper<ServiceReference.IKNmKronoWCF>(valueA, valueB);
+            ServiceWrapper<ServiceReference.IKNmKronoWCF> clienteCOM = new ServiceWrapper<ServiceReference.IKNmKronoWCF>(pStServidor, pStServicio);
             com = clienteCOM.Channel;
         }
 
