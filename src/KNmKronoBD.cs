@@ -76,8 +76,7 @@ namespace KNmKronoBD
             // Each call builds a new wrapper and channel; the old channel, often faulted, is aborted.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            ServiceWrapper<ServiceReference.IKNmKronoWCF> clienteCOM = new ServiceWrapper<ServiceReference.IKNmKronoWCF>(pStServidor, pStServicio);
-            com = clienteCOM.Channel;
+            com = new ServiceWrapper<ServiceReference.IKNmKronoWCF>(pStServidor, pStServicio).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -507,8 +506,7 @@ namespace KNmKronoBD
             try
             {
                 object[] data_in = (object[])pDataIN;
-                int result = com.GenerarRMT(data_in);
-                return result;
+                return com.GenerarRMT(data_in);
             }
             catch (FaultException ex)
             {
