@@ -89,7 +89,7 @@ namespace KNmKronoBD
         /// </summary>
         public void Dispose()
         {
-            //Esta función no esta en la interfaz, solo se ejecuta haciendo us ing.
+            //Esta función no esta en la interfaz, solo se ejecuta haciendo using.
             //No la ejecutan internamente midas/datasnap
             if (com != null)
             {
